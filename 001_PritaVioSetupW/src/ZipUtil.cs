@@ -1,0 +1,45 @@
+using ICSharpCode.SharpZipLib.Zip;
+using System.IO;
+
+namespace PritaVio.SetupW
+{
+   class ZipUtil
+   {
+      /// <summary>
+      /// recurse is false and the file name is the filter, so only matching files in that one
+      /// folder are packed.
+      /// </summary>
+      public static void FileToZip(string zipFilePath,string FilePath, string ZipPWD)
+      {
+         FileInfo fi = new FileInfo(FilePath);
+         string FileName = fi.Name;
+         string FileDir = fi.DirectoryName;
+
+         FastZip fs = new FastZip();
+
+         fs.Password = ZipPWD;
+         fs.CreateZip(zipFilePath, FileDir, false, FileName);
+      }
+
+      public static void DirToZip(string DirPath,string ZipPath, string ZipPWD)
+      {
+         FastZip fs = new FastZip();
+
+         fs.Password = ZipPWD;
+         // A null filter packs every top-level file of DirPath. Subfolders are skipped because
+         // recurse is false.
+         fs.CreateZip(ZipPath, DirPath, false, null);
+
+      }
+
+      public static void Compress(string DirPath,string ZipPath,string ZipPWD)
+      {
+
+         FastZip fs = new FastZip();
+
+         fs.Password = ZipPWD;
+         // This extracts ZipPath into DirPath and does not compress anything.
+         fs.ExtractZip(ZipPath, DirPath, null);
+      }
+   }
+}
