@@ -65,6 +65,7 @@ namespace PritaVio.SetupW
                 }
                 SafeSetLinks();
                 viewStep(1);
+                checkUpdates();
             }
             catch (Exception exp)
             {
@@ -703,7 +704,7 @@ namespace PritaVio.SetupW
                 Directory.CreateDirectory(saveDir);//创建插件目录
                 
                 log($"正在解压 {zipPath} 到 {saveDir}");
-                ZipUtil.Compress(saveDir, zipPath); //将程序包解压到指定目录
+                ZipUtil.Compress(saveDir, zipPath, null); //将程序包解压到指定目录
                 log($"解压完成");
             }
             else
@@ -970,7 +971,7 @@ namespace PritaVio.SetupW
                     // 只有在有有效版本信息时才尝试加载
                     if (!string.IsNullOrEmpty(fileName))
                     {
-                        var config = GarriNiaClientConfig.Read(rootDir + $"\\GarriNiaTools\\{fileName}" + "\\" + GarriNiaClientConfig.fileName);
+                        var config = GarriNiaClientConfig.Read(rootDir + "\\" + GarriNiaClientConfig.fileName);
                         if (config != null)
                         {
                             tokenConfig = config;

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using PritaVio.SetupW;
+using Xunit;
+
+namespace PritaVio.Tests
+{
+    public class ZipUtilTests
+    {
+        [Fact]
+        public void Compress_UnpacksAPackageIntoAFolder()
+        {
+            var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var source = Directory.CreateDirectory(Path.Combine(root, "source")).FullName;
+            var target = Path.Combine(root, "target");
+            var zip = Path.Combine(root, "v2020.zip");
+            try
+            {
+                File.WriteAllText(Path.Combine(source, "PritaVio.Tools.dll"), "tools");
+                File.WriteAllText(Path.Combine(source, "readme.txt"), "说明");
+                ZipUtil.DirToZip(source, zip, "secret");
+
+                ZipUtil.Compress(target, zip, "secret");
+
+                Assert.Equal("tools", File.ReadAllText(Path.Combine(target, "PritaVio.Tools.dll")));
+                Assert.Equal("说明", File.ReadAllText(Path.Combine(target, "readme.txt")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+    }
+}
