@@ -547,18 +547,18 @@ namespace PritaVio.SetupW
                                     }
                                 }
                             }
+                        }
 
-                            setProcess(80);
+                        setProcess(80);
 
 
-                            this.Dispatcher.Invoke(new Action(() =>
-                            {
-                                viewStep(5);
-                            }));
-                            if (MessageBox.Show("软件已卸载完成，感谢您的使用！", "操作完成", MessageBoxButton.OK, MessageBoxImage.Information) == MessageBoxResult.OK)
-                            {
-                                HttpUtil.OpenURL("http://vendor.example/cad/");
-                            }
+                        this.Dispatcher.Invoke(new Action(() =>
+                        {
+                            viewStep(5);
+                        }));
+                        if (MessageBox.Show("软件已卸载完成，感谢您的使用！", "操作完成", MessageBoxButton.OK, MessageBoxImage.Information) == MessageBoxResult.OK)
+                        {
+                            HttpUtil.OpenURL("http://vendor.example/cad/");
                         }
                     }
                     catch (Exception exp)
@@ -1025,18 +1025,16 @@ namespace PritaVio.SetupW
             try
             {
                 // 首先尝试使用原有方法
+                // 无对应安装包时返回空，由调用方提示版本不支持
                 var fileName = InstallConfig.GetVersionFileName(AcadConfig.ProductNameGlob, AcadConfig.IsX64);
-                if (!string.IsNullOrEmpty(fileName))
-                {
-                    return fileName;
-                }
+                return fileName;
             }
             catch (Exception exp)
             {
                 log($"获取版本文件名失败：{exp.Message}");
             }
             
-            // 如果获取失败，使用默认配置
+            // 如果获取异常，使用默认配置
             var defaultVersion = "AutoCAD 2020";
             var defaultIsX64 = Environment.Is64BitOperatingSystem;
             

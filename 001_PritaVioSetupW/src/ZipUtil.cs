@@ -1,13 +1,14 @@
 using ICSharpCode.SharpZipLib.Zip;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace PritaVio.SetupW
 {
    class ZipUtil
    {
       /// <summary>
-      /// recurse is false and the file name is the filter, so only matching files in that one
-      /// folder are packed.
+      /// recurse is false and the filter matches the escaped file name alone, so only that one
+      /// file is packed.
       /// </summary>
       public static void FileToZip(string zipFilePath,string FilePath, string ZipPWD)
       {
@@ -18,7 +19,7 @@ namespace PritaVio.SetupW
          FastZip fs = new FastZip();
 
          fs.Password = ZipPWD;
-         fs.CreateZip(zipFilePath, FileDir, false, FileName);
+         fs.CreateZip(zipFilePath, FileDir, false, @"(^|[\\/])" + Regex.Escape(FileName).Replace(";", @"\;") + "$");
       }
 
       public static void DirToZip(string DirPath,string ZipPath, string ZipPWD)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using PritaVio.SetupW;
 using Xunit;
 
@@ -24,6 +25,29 @@ namespace PritaVio.Tests
 
                 Assert.Equal("tools", File.ReadAllText(Path.Combine(target, "PritaVio.Tools.dll")));
                 Assert.Equal("说明", File.ReadAllText(Path.Combine(target, "readme.txt")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void FileToZip_PacksOnlyTheNamedFile()
+        {
+            var root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            var zip = Path.Combine(root, "out.zip");
+            try
+            {
+                File.WriteAllText(Path.Combine(root, "plan (1).txt"), "1");
+                File.WriteAllText(Path.Combine(root, "old plan (1).txt"), "0");
+                File.WriteAllText(Path.Combine(root, "plan (1).txt.bak"), "0");
+                ZipUtil.FileToZip(zip, Path.Combine(root, "plan (1).txt"), null);
+
+                using (var file = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip))
+                {
+                    Assert.Equal(new[] { "plan (1).txt" }, file.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => e.Name));
+                }
             }
             finally
             {
