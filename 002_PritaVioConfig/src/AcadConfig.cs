@@ -85,12 +85,14 @@ namespace PritaVio.Config
 
                 var ACVerKey = baseKey.OpenSubKey(CurVer);
 
-                var CurVer2 = ACVerKey.GetValue("CurVer") as string;
+                var CurVer2 = ACVerKey?.GetValue("CurVer") as string;
+                ACVerKey?.Close();
                 if (!string.IsNullOrEmpty(CurVer2))
                 {
                     _regPath = "\\" + CurVer + "\\" + CurVer2;
                 }
             }
+            baseKey.Close();
             if (string.IsNullOrEmpty(_regPath))
             {
                 throw new KeyNotFoundException("查找AutoCAD注册表配置路径失败");
@@ -111,6 +113,7 @@ namespace PritaVio.Config
             ProductNameGlob = CurVerKey.GetValue("ProductNameGlob") as string;
             Release = CurVerKey.GetValue("Release") as string;
             SerialNumber = CurVerKey.GetValue("SerialNumber") as string;
+            CurVerKey.Close();
 
             if (string.IsNullOrEmpty(ProductNameGlob) && !string.IsNullOrEmpty(AcadLocation))
             {
@@ -138,9 +141,12 @@ namespace PritaVio.Config
                 key2.SetValue("LOADCTRLS", 2 | 4 | 8, RegistryValueKind.DWord);
                 key2.SetValue("LOADER", filePath, RegistryValueKind.String);
                 key2.SetValue("MANAGED", 1, RegistryValueKind.DWord);
+                key2.Close();
+                key.Close();
             }
-            catch
+            catch (Exception ex)
             {
+                throw new Exception("创建注册表失败：" + ex.Message, ex);
             }
         }
         public static void DelFromReg()

@@ -60,9 +60,9 @@ namespace PritaVio.Config.Utils
         public static string Base64Decode(Encoding encodeType,string result)
         {
             string decode = string.Empty;
-            byte[] bytes = Convert.FromBase64String(result);
             try
             {
+                byte[] bytes = Convert.FromBase64String(result);
                 decode = encodeType.GetString(bytes);
             }
             catch

@@ -148,9 +148,11 @@ namespace PritaVio.Config.Utils
                 stream.Write(bytes, 0, bytes.Length);
             }
 
-            var res = req.GetResponse() as HttpWebResponse;
-            var reader = new StreamReader(res.GetResponseStream());
-            return reader.ReadToEnd();
+            using (var res = req.GetResponse() as HttpWebResponse)
+            using (var reader = new StreamReader(res.GetResponseStream()))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         public static string PostBytes(string url, byte[] postData, System.Collections.Generic.Dictionary<string, string> headers = null)
@@ -174,18 +176,22 @@ namespace PritaVio.Config.Utils
                 stream.Write(postData, 0, postData.Length);
             }
 
-            var res = req.GetResponse() as HttpWebResponse;
-            var reader = new StreamReader(res.GetResponseStream());
-            return reader.ReadToEnd();
+            using (var res = req.GetResponse() as HttpWebResponse)
+            using (var reader = new StreamReader(res.GetResponseStream()))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         public static string Get(string url)
         {
             var req = CreateRequest(url);
             req.Method = "GET";
-            var res = req.GetResponse() as HttpWebResponse;
-            var reader = new StreamReader(res.GetResponseStream());
-            return reader.ReadToEnd();
+            using (var res = req.GetResponse() as HttpWebResponse)
+            using (var reader = new StreamReader(res.GetResponseStream()))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         /// <summary>
@@ -252,8 +258,8 @@ namespace PritaVio.Config.Utils
 
         /// <summary>
         /// Sends a usage record as GET query parameters and never throws, since every failure is
-        /// only logged. A missing member falls back to the config file, and after that to the
-        /// process-wide GUID. The uuid parameter is shadowed by the static field and is not used.
+        /// only logged. A missing member falls back to the config file, then to the uuid argument,
+        /// and after that to the process-wide GUID.
         /// </summary>
         public static void AddRecord(string title, string uuid, GarriNiaClientConfig member = null)
         {
@@ -299,7 +305,11 @@ namespace PritaVio.Config.Utils
                 {
                     if (string.IsNullOrEmpty(uuid))
                     {
-                        uuid = System.Guid.NewGuid().ToString();
+                        if (string.IsNullOrEmpty(HttpUtil.uuid))
+                        {
+                            HttpUtil.uuid = System.Guid.NewGuid().ToString();
+                        }
+                        uuid = HttpUtil.uuid;
                     }
 
                     posts.Add("uuid", uuid);
@@ -314,11 +324,13 @@ namespace PritaVio.Config.Utils
                 var req = CreateRequest(AppInfo.CreateSPMURL(url + "?" + query));
                 req.Method = "GET";
                 req.KeepAlive = false;
-                var res = req.GetResponse() as HttpWebResponse;
-                var reader = new StreamReader(res.GetResponseStream());
-                // The response body becomes the next record id, so the calls are chained through
-                // recordId.
-                recordId = reader.ReadToEnd();
+                using (var res = req.GetResponse() as HttpWebResponse)
+                using (var reader = new StreamReader(res.GetResponseStream()))
+                {
+                    // The response body becomes the next record id, so the calls are chained
+                    // through recordId.
+                    recordId = reader.ReadToEnd();
+                }
             }
             catch (System.Exception exp)
             {
