@@ -704,7 +704,7 @@ namespace PritaVio.SetupW
                 Directory.CreateDirectory(saveDir);//创建插件目录
                 
                 log($"正在解压 {zipPath} 到 {saveDir}");
-                ZipUtil.Compress(saveDir, zipPath, null); //将程序包解压到指定目录
+                ZipUtil.ZipToDir(saveDir, zipPath, null); //将程序包解压到指定目录
                 log($"解压完成");
             }
             else

@@ -33,13 +33,12 @@ namespace PritaVio.SetupW
 
       }
 
-      public static void Compress(string DirPath,string ZipPath,string ZipPWD)
+      public static void ZipToDir(string DirPath,string ZipPath,string ZipPWD)
       {
 
          FastZip fs = new FastZip();
 
          fs.Password = ZipPWD;
-         // This extracts ZipPath into DirPath and does not compress anything.
          fs.ExtractZip(ZipPath, DirPath, null);
       }
    }

@@ -9,7 +9,7 @@ namespace PritaVio.Tests
     public class ZipUtilTests
     {
         [Fact]
-        public void Compress_UnpacksAPackageIntoAFolder()
+        public void ZipToDir_UnpacksAPackageIntoAFolder()
         {
             var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             var source = Directory.CreateDirectory(Path.Combine(root, "source")).FullName;
@@ -21,7 +21,7 @@ namespace PritaVio.Tests
                 File.WriteAllText(Path.Combine(source, "readme.txt"), "说明");
                 ZipUtil.DirToZip(source, zip, "secret");
 
-                ZipUtil.Compress(target, zip, "secret");
+                ZipUtil.ZipToDir(target, zip, "secret");
 
                 Assert.Equal("tools", File.ReadAllText(Path.Combine(target, "PritaVio.Tools.dll")));
                 Assert.Equal("说明", File.ReadAllText(Path.Combine(target, "readme.txt")));
