@@ -69,9 +69,7 @@ namespace PritaVio.Config.Utils
         {
             try
             {
-                // Numeric values are used so this compiles against framework versions whose enum
-                // lacks the newer members.
-                ServicePointManager.SecurityProtocol = (SecurityProtocolType)(0x00000300 | 0x00000C00 | 0x00003000);
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
             }
             catch
             {
@@ -209,11 +207,9 @@ namespace PritaVio.Config.Utils
                 using (var fs = new FileStream(savepath, FileMode.Append, FileAccess.Write))
                 {
                     var bytes = new byte[1024];
-                    int len = 0;
                     int ret = st.Read(bytes, 0, bytes.Length);
                     while (ret > 0)
                     {
-                        len += ret;
                         fs.Write(bytes, 0, ret);
                         // The next chunk is read before the callback runs, so the reported length
                         // trails the read by one chunk.
@@ -242,11 +238,9 @@ namespace PritaVio.Config.Utils
                 using (var ms = new MemoryStream())
                 {
                     var bytes = new byte[1024];
-                    int len = 0;
                     int ret = st.Read(bytes, 0, bytes.Length);
                     while (ret > 0)
                     {
-                        len += ret;
                         ms.Write(bytes, 0, ret);
                         ret = st.Read(bytes, 0, bytes.Length);
                     }
@@ -267,8 +261,7 @@ namespace PritaVio.Config.Utils
             {
                 string url = "http://api.vendor.example/recorder/load";
 
-                System.Threading.Thread td = System.Threading.Thread.CurrentThread;
-                string lang = td.CurrentCulture.Name;
+                string lang = Thread.CurrentThread.CurrentCulture.Name;
 
                 int height = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
                 int width = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
