@@ -1,16 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Interop;
 using System.Windows.Media.Imaging;
-using System.Windows.Shapes;
-using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using PritaVio.Config;
 using PritaVio.Config.Model;
@@ -143,7 +138,7 @@ namespace PritaVio.SetupW
             try
             {
                 var productName = GetSafeConfigValue(() => "示例网", "示例网");
-                var productTitle = GetSafeConfigValue(() => "料表转化工具", "料表转化工具");
+                var productTitle = GetSafeConfigValue(() => AppInfo.APPNAME, "料表转化工具");
                 var version = GetSafeConfigValue(() => AppInfo.VERSION, "1.0");
                 
                 labTitle.Content = $"欢迎使用 {productName} {productTitle} V{version} 安装向导";
@@ -163,10 +158,10 @@ namespace PritaVio.SetupW
             try
             {
                 var helpUrl = GetSafeConfigValue(() => AppInfo.URL_HELP, "https://vendor.example/cad/Home/Help");
-                var mallUrl = GetSafeConfigValue(() => "https://www.vendor.example", "https://www.vendor.example");
-                var centerUrl = GetSafeConfigValue(() => "http://vendor.example/cad/", "http://vendor.example/cad/");
-                var registerUrl = GetSafeConfigValue(() => "https://www.vendor.example/register", "https://www.vendor.example/register");
-                var passUrl = GetSafeConfigValue(() => "https://www.vendor.example/find-password", "https://www.vendor.example/find-password");
+                var mallUrl = GetSafeConfigValue(() => AppInfo.WEBSITEURL, "https://www.vendor.example");
+                var centerUrl = GetSafeConfigValue(() => InstallConfig.SiteHomeUrl, "http://vendor.example/cad/");
+                var registerUrl = GetSafeConfigValue(() => InstallConfig.RegisterUrl, "https://www.vendor.example/register");
+                var passUrl = GetSafeConfigValue(() => InstallConfig.FindPwdUrl, "https://www.vendor.example/find-password");
                 
                 lnkHelp.NavigateUri = new Uri(helpUrl);
                 lnkWebMall.NavigateUri = new Uri(mallUrl);
@@ -473,7 +468,7 @@ namespace PritaVio.SetupW
 
                         setProcess(100, null);
                         Thread.Sleep(1000);
-                        ///http记录安装行为
+                        //http记录安装行为
                         HttpUtil.AddRecord("安装-安装完成(" + AcadConfig.ProductName + ")", uuid, tokenConfig);
                         HttpInstall();
                         this.Dispatcher.Invoke(new Action(() =>
@@ -558,7 +553,7 @@ namespace PritaVio.SetupW
                         }));
                         if (MessageBox.Show("软件已卸载完成，感谢您的使用！", "操作完成", MessageBoxButton.OK, MessageBoxImage.Information) == MessageBoxResult.OK)
                         {
-                            HttpUtil.OpenURL("http://vendor.example/cad/");
+                            HttpUtil.OpenURL(InstallConfig.SiteHomeUrl);
                         }
                     }
                     catch (Exception exp)
@@ -662,7 +657,7 @@ namespace PritaVio.SetupW
                 loadClientConfig();
                 try
                 {
-                    VersionInfo remoteVerInfo = JsonConvert.DeserializeObject<VersionInfo>(HttpUtil.Get("http://vendor.example/cad/home/version"));
+                    VersionInfo remoteVerInfo = JsonConvert.DeserializeObject<VersionInfo>(HttpUtil.Get(InstallConfig.VersionUrl));
                     if (remoteVerInfo.Index > AppInfo.VERSIONINFO.Index)
                     {
                         this.Dispatcher.Invoke(new Action(() =>
@@ -672,7 +667,7 @@ namespace PritaVio.SetupW
                         }));
                         if (MessageBox.Show("本软件有新版本，建议下载最新版本安装！", "软件更新", MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                         {
-                            HttpUtil.OpenURL("http://vendor.example/cad/");
+                            HttpUtil.OpenURL(AppInfo.URL_UPDATE);
                         }
                     }
                 }
@@ -699,7 +694,7 @@ namespace PritaVio.SetupW
             }
             if (Directory.Exists(Directory.GetParent(pluginDir).FullName))
             {
-                var saveDir = pluginDir + $"\\GarriNiaTools";
+                var saveDir = pluginDir + "\\GarriNiaTools";
                 log($"创建插件目录: {saveDir}");
                 Directory.CreateDirectory(saveDir);//创建插件目录
                 
@@ -932,7 +927,7 @@ namespace PritaVio.SetupW
                 }
                 
                 // 尝试在线下载
-                string downloadUrl = $"http://vendor.example/cad/files/tools_V{AppInfo.VERSION}/{zipFileName}";
+                string downloadUrl = $"{InstallConfig.DownLoadBaseUrl}/tools_V{AppInfo.VERSION}/{zipFileName}";
                 log($"尝试在线下载：{downloadUrl}");
                 
                 HttpUtil.Download(saveFilePath, downloadUrl, (size) =>
@@ -1024,10 +1019,8 @@ namespace PritaVio.SetupW
         {
             try
             {
-                // 首先尝试使用原有方法
                 // 无对应安装包时返回空，由调用方提示版本不支持
-                var fileName = InstallConfig.GetVersionFileName(AcadConfig.ProductNameGlob, AcadConfig.IsX64);
-                return fileName;
+                return InstallConfig.GetVersionFileName(AcadConfig.ProductNameGlob, AcadConfig.IsX64);
             }
             catch (Exception exp)
             {
@@ -1050,7 +1043,6 @@ namespace PritaVio.SetupW
         {
             try
             {
-                var tokenConfig = this.tokenConfig;
                 string result = HttpUtil.Get($"{GarriNiaClientConfig.URL_INSTALL}?client_id={tokenConfig.uuid}" +
                     $"&member_id={tokenConfig.MemberUid}&product_name={tokenConfig.ProductName}" +
                     $"&macs={(tokenConfig.Macs == null ? "" : String.Join(",", tokenConfig.Macs))}" +
@@ -1072,7 +1064,6 @@ namespace PritaVio.SetupW
         {
             try
             {
-                var tokenConfig = this.tokenConfig;
                 string result = HttpUtil.Get($"{GarriNiaClientConfig.URL_UNINSTALL}?client_id={tokenConfig.uuid}");
                 log("卸载软件记录：" + result);
             }
