@@ -57,15 +57,8 @@ namespace PritaVio.Config
             }
             catch (Exception)
             {
-                try
-                {
-                    _init(RegistryView.Registry32);
-                    IsX64 = false;
-                }
-                catch
-                {
-                    throw;
-                }
+                _init(RegistryView.Registry32);
+                IsX64 = false;
             }
         }
         private static void _init(RegistryView registryView)
