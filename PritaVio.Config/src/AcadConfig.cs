@@ -130,7 +130,7 @@ namespace PritaVio.Config
 
                 var key2 = key.CreateSubKey("GarriNiaTools");
 
-                key2.SetValue("DESCRIPTION", "料表转化工具", RegistryValueKind.String);
+                key2.SetValue("DESCRIPTION", AppInfo.APPNAME, RegistryValueKind.String);
                 key2.SetValue("LOADCTRLS", 2 | 4 | 8, RegistryValueKind.DWord);
                 key2.SetValue("LOADER", filePath, RegistryValueKind.String);
                 key2.SetValue("MANAGED", 1, RegistryValueKind.DWord);

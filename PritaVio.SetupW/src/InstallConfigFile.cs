@@ -22,8 +22,8 @@ namespace PritaVio.SetupW
 
             XmlNode applicationPackage = xmlDoc.CreateElement("ApplicationPackage");
             addAttr(xmlDoc, applicationPackage, "SchemaVersion", "1.0");
-            addAttr(xmlDoc, applicationPackage, "OnlineDocumentation", "https://www.vendor.example");
-            addAttr(xmlDoc, applicationPackage, "Name", "料表转化工具");
+            addAttr(xmlDoc, applicationPackage, "OnlineDocumentation", Config.AppInfo.WEBSITEURL);
+            addAttr(xmlDoc, applicationPackage, "Name", Config.AppInfo.APPNAME);
             addAttr(xmlDoc, applicationPackage, "Description", "技术支持:示例软件公司");
             addAttr(xmlDoc, applicationPackage, "Icon", "./Application/app.ico");
             addAttr(xmlDoc, applicationPackage, "Author", "示例作者");
@@ -43,7 +43,7 @@ namespace PritaVio.SetupW
             components.AppendChild(runtimeRequirements);
 
             XmlElement componentEntry= xmlDoc.CreateElement("ComponentEntry");
-            addAttr(xmlDoc, componentEntry, "AppName", "料表转化工具");
+            addAttr(xmlDoc, componentEntry, "AppName", Config.AppInfo.APPNAME);
             addAttr(xmlDoc, componentEntry, "AppDescription", "技术支持:示例软件公司");
             addAttr(xmlDoc, componentEntry, "AppType", ".NET");
             addAttr(xmlDoc, componentEntry, "ModuleName", "./GarriNiaTools/"+dirName+"/PritaVio.Tools.dll");

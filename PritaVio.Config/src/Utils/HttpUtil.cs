@@ -276,8 +276,8 @@ namespace PritaVio.Config.Utils
                 posts.Add("cd", "0");
                 posts.Add("cl", "GARRINIA-CAD");
                 posts.Add("re", "");
-                posts.Add("ti", title + " - 料表转化工具 - V" + AppInfo.VERSION);
-                posts.Add("url", "http://vendor.example/cad/");
+                posts.Add("ti", title + " - " + AppInfo.APPNAME + " - V" + AppInfo.VERSION);
+                posts.Add("url", InstallConfig.SiteHomeUrl);
                 posts.Add("nn", "1");
 
                 if (member == null)
